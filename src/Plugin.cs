@@ -11,7 +11,7 @@ namespace MULTScrapJump {
 	using UnityEngine.Networking;
 	using Object = UnityEngine.Object;
 
-	[BepInPlugin(Guid, "MUL-T Scrap Jump", "0.2.0")]
+	[BepInPlugin(Guid, "MUL-T Scrap Jump", Version)]
 	public sealed class Plugin : BaseUnityPlugin {
 		public const string Guid = "com.valnetix.multscrapjump", Version = "0.2.0";
 		private const CharacterBody.BodyFlags LaunchImmuneFlag = (CharacterBody.BodyFlags)0x10000;
@@ -56,7 +56,7 @@ namespace MULTScrapJump {
 				refreshDanger = (Action<CharacterBody>)Delegate.CreateDelegate(typeof(Action<CharacterBody>), refreshInfo);
 				On.RoR2.Projectile.ProjectileExplosion.DetonateServer += Detonate;
 				RoR2Application.onLoad += ResolveCatalogs;
-				Logger.LogInfo("MUL-T Scrap Jump 0.2.0 loaded; standalone gameplay mod. Native playtest pending.");
+				Logger.LogInfo($"MUL-T Scrap Jump {Version} loaded; standalone gameplay mod. Native playtest pending.");
 			} catch (Exception ex) { Logger.LogError("Scrap Jump disabled: native API mismatch. " + ex); }
 		}
 		private void OnDestroy() { On.RoR2.Projectile.ProjectileExplosion.DetonateServer -= Detonate; RoR2Application.onLoad -= ResolveCatalogs; }
