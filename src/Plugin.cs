@@ -9,7 +9,6 @@ namespace MULTScrapJump {
 	using RoR2.Projectile;
 	using UnityEngine;
 	using UnityEngine.Networking;
-	using Object = UnityEngine.Object;
 
 	[BepInPlugin(Guid, "MUL-T Scrap Jump", Version)]
 	public sealed class Plugin : BaseUnityPlugin {
@@ -84,8 +83,8 @@ namespace MULTScrapJump {
 				if (NetworkServer.active && ready && explosion) {
 					ProjectileController controller = explosion.GetComponent<ProjectileController>();
 					if (controller && controller.catalogIndex == scrap && controller.owner) {
-						owner = controller.owner.GetComponent<CharacterBody>(); Once dud;
-						if (owner && owner.bodyIndex == toolbot && !fired.TryGetValue(explosion, out dud)) {
+						owner = controller.owner.GetComponent<CharacterBody>();
+						if (owner && owner.bodyIndex == toolbot && !fired.TryGetValue(explosion, out _)) {
 							// The explosion is marked before the checks below, so enemies are
 							// still pushed when the owner cannot be launched.
 							fired.Add(explosion, new Once()); shouldApplyLaunch = true;
@@ -152,7 +151,7 @@ namespace MULTScrapJump {
 			HashSet<HealthComponent> struck = new HashSet<HealthComponent>();
 			foreach (BlastAttack.HitPoint point in result.hitPoints) {
 				HealthComponent hc = point.hurtBox ? point.hurtBox.healthComponent : null;
-				if (!hc || !hc.alive || !struck.Add(hc) || (Object)hc == (Object)owner.healthComponent) continue;
+				if (!hc || !hc.alive || !struck.Add(hc) || hc == owner.healthComponent) continue;
 				CharacterBody body = hc.body;
 				if (!body || !body.teamComponent || body.isPlayerControlled || body.teamComponent.teamIndex <= TeamIndex.Neutral || body.teamComponent.teamIndex == owner.teamComponent.teamIndex || hc.IsImmuneToPhysicsForces() || (body.bodyFlags & LaunchImmuneFlag) != 0) continue;
 				IPhysMotor motor = body.GetComponent<IPhysMotor>(); Rigidbody rb = body.GetComponent<Rigidbody>();
