@@ -102,7 +102,7 @@ namespace MULTScrapJump {
 			// This does not depend on shouldApplyLaunch, so repeat detonations of an explosion
 			// already marked in fired still get self filtering and force removal.
 			bool active = NetworkServer.active && ready && owner && owner.bodyIndex == toolbot;
-			Action<BlastAttack> noSelfPhysics = null; Action<BlastAttack, BlastAttack.Result> hitHandler = null;
+			Action<BlastAttack> noBlastForce = null; Action<BlastAttack, BlastAttack.Result> hitHandler = null;
 			if (active) {
 				// Only the native blast's self-hit is turned off, since the owner pays a separate
 				// cost in PayBlastCost; the AlwaysHitSelf case is handled separately.
@@ -110,8 +110,8 @@ namespace MULTScrapJump {
 				else if (original == AttackerFiltering.Default || original == AttackerFiltering.AlwaysHit) explosion.blastAttackerFiltering = AttackerFiltering.NeverHitSelf;
 				// This zeroes knockback for every target of the blast; the owner and light enemies
 				// get their push from this mod instead.
-				noSelfPhysics = blast => { blast.baseForce = 0f; blast.bonusForce = Vector3.zero; };
-				explosion.OnModifyBlastAttack += noSelfPhysics;
+				noBlastForce = blast => { blast.baseForce = 0f; blast.bonusForce = Vector3.zero; };
+				explosion.OnModifyBlastAttack += noBlastForce;
 				if (shouldApplyLaunch) {
 					hitHandler = (blast, hits) => {
 						try { PushEnemies(owner, blast, hits); }
@@ -124,7 +124,7 @@ namespace MULTScrapJump {
 			finally {
 				if (explosion) {
 					explosion.blastAttackerFiltering = original;
-					if (noSelfPhysics != null) explosion.OnModifyBlastAttack -= noSelfPhysics;
+					if (noBlastForce != null) explosion.OnModifyBlastAttack -= noBlastForce;
 					if (hitHandler != null) explosion.OnProjectileExplosion -= hitHandler;
 				}
 			}
